@@ -4,13 +4,6 @@ using System.Linq;
 
 namespace TaldaTor.Toolbox
 {
-    public enum PairingStrategy
-    {
-        Sequential,
-        Combinations,
-        Polyline
-    }
-
     /// <summary>
     /// Ordered pair: (a, b) does not equal (b, a), and their hashes usually differ because
     /// positions use multipliers 59 and 61.
