@@ -51,29 +51,24 @@ namespace TaldaTor.Toolbox
             // Holds the best length found so far per node; a node reached by several routes keeps
             // the smallest.
             IDictionary<Node, double> distances = new Dictionary<Node, double>(nodeComparer) { [startNode] = 0 };
-            ISet<Node> unvisitedNodes = new HashSet<Node>(nodeComparer);
             Queue<Node> queue = new Queue<Node>();
             queue.Enqueue(startNode);
             while (queue.Count > 0)
             {
                 var current = queue.Dequeue();
                 var currentLength = distances[current];
-                // Nodes in unvisitedNodes have been dequeued already; edges leading back to them
-                // are skipped.
-                unvisitedNodes.Add(current);
                 foreach (var pair in current.Connections)
                 {
                     var node = pair.Key;
                     var connection = pair.Value;
-                    if (unvisitedNodes.Contains(node))
+                    // An edge that does not shorten the way to its node is skipped, even when that
+                    // node was expanded before; a shorter route lowers its distance again.
+                    if (distances.TryGetValue(node, out var dist) && dist <= currentLength + connection)
                     {
                         continue;
                     }
-                    if (!distances.TryGetValue(node, out var dist) || dist > currentLength + connection)
-                    {
-                        distances[node] = currentLength + connection;
-                    }
-                    // A node is enqueued each time it is reached, so it may be dequeued and
+                    distances[node] = currentLength + connection;
+                    // A node is enqueued each time its distance drops, so it may be dequeued and
                     // expanded several times.
                     queue.Enqueue(node);
                 }
