@@ -45,7 +45,8 @@ namespace TaldaTor.Toolbox.Revit
 
             XYZEqualityComparer comparer = XYZEqualityComparer.Instance;
 
-            XYZ xStart = x.GetStart();
+            // An unbound line has no end points, so its origin stands for the start.
+            XYZ xStart = x.IsBound ? x.GetStart() : x.Origin;
 
             if (!x.IsBound)
             {
