@@ -168,12 +168,17 @@ namespace Autodesk.Revit.ApplicationServices
     /// </summary>
     public class Application
     {
+        private readonly List<Document> documents = new List<Document>();
+
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
 
         public string VersionNumber => "2021";
 
         /// <summary>An empty project.</summary>
-        public Document NewProjectDocument(UnitSystem unitSystem) => new Document(this, null);
+        public Document NewProjectDocument(UnitSystem unitSystem) => Opened(new Document(this, null));
+
+        /// <summary>The documents open now.</summary>
+        public IList<Document> Documents => documents.Where(it => !it.IsClosed).ToList();
 
         /// <summary>
         /// A project file (.rvt) of the stand-in lists the elements to create:
@@ -207,6 +212,12 @@ namespace Autodesk.Revit.ApplicationServices
                     new PipeType(document, (string) it.Attribute("Name"), segment);
                 }
             });
+            return Opened(document);
+        }
+
+        private Document Opened(Document document)
+        {
+            documents.Add(document);
             return document;
         }
 

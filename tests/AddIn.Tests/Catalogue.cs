@@ -59,18 +59,26 @@ namespace AddIn.Tests
             }
         }
 
-        /// <summary>An item with one type, one family and one size.</summary>
-        public int Symbol(string type, string description, string family, string name, string partNumber = null, string label = null)
-        {
-            var typeId = Insert("Types", ("Name", type));
-            var itemId = Insert("Items", ("TypeId", typeId), ("Description", description), ("FamilySymbolLabel", "Size"), ("Preview", "p"));
-            var familyId = Insert("Families", ("Name", family));
-            return Insert("FamilySymbols", ("FamilyId", familyId), ("Name", name), ("PartNumber", partNumber), ("ItemId", itemId), ("Label", label));
-        }
+        public int Item(string type, string description) =>
+            Insert("Items", ("TypeId", Insert("Types", ("Name", type))), ("Description", description), ("FamilySymbolLabel", "Размер"), ("Preview", "p"));
+
+        public int Symbol(int itemId, string family, string name, string partNumber = null, string label = null) =>
+            Insert("FamilySymbols", ("FamilyId", Insert("Families", ("Name", family))), ("Name", name), ("PartNumber", partNumber), ("ItemId", itemId), ("Label", label));
+
+        /// <summary>An item with one size.</summary>
+        public int Symbol(string type, string description, string family, string name, string partNumber = null) =>
+            Symbol(Item(type, description), family, name, partNumber, name);
 
         public void Parameter(int symbolId, string name, int typeId, string lookupValues = null, string boundaries = null, string initialValue = null) =>
             Insert("Parameters", ("SymbolId", symbolId), ("TypeId", typeId), ("ParameterName", name), ("Label", name),
                 ("LookupValues", lookupValues), ("Boundaries", boundaries), ("InitialValue", initialValue));
+
+        /// <summary>A Constraints row: (name, value, boundaries) of Parameter1, 2 and 3.</summary>
+        public void Constraint(int symbolId, (string name, string value) first, (string name, string value, string boundaries) second,
+            (string name, string value, string boundaries) third = default) =>
+            Insert("Constraints", ("SymbolId", symbolId), ("Parameter1Name", first.name), ("Parameter1Value", first.value),
+                ("Parameter2Name", second.name), ("Parameter2Value", second.value), ("Parameter2Boundaries", second.boundaries),
+                ("Parameter3Name", third.name), ("Parameter3Value", third.value), ("Parameter3Boundaries", third.boundaries));
 
         public void Dispose() => connection.Dispose();
 
