@@ -35,8 +35,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Element> elements = new List<Element>();
 
-        public void Insert(Element element) => elements.Add(element);
-
         public IEnumerator GetEnumerator() => elements.GetEnumerator();
     }
 
@@ -46,18 +44,14 @@ namespace Autodesk.Revit.DB
 
         internal ElementArray(IEnumerable<Element> elements) { this.elements = elements.ToList(); }
 
-        public int Size => elements.Count;
-
         public IEnumerator GetEnumerator() => elements.GetEnumerator();
     }
 
     public class Category
     {
-        internal Category(BuiltInCategory category) { Id = new ElementId(category); Name = category.ToString(); }
+        internal Category(BuiltInCategory category) { Id = new ElementId(category); }
 
         public ElementId Id { get; }
-
-        public string Name { get; }
     }
 
     /// <summary>
@@ -84,8 +78,6 @@ namespace Autodesk.Revit.DB
         public Location Location { get; protected set; }
 
         public virtual Category Category => null;
-
-        public IList<Parameter> GetOrderedParameters() => parameters.ToList();
 
         /// <summary>Null when the element has no parameter of that name.</summary>
         public Parameter LookupParameter(string name) => parameters.FirstOrDefault(it => it.Definition.Name == name);
@@ -234,15 +226,11 @@ namespace Autodesk.Revit.DB
 
         public string PathName { get; }
 
-        public string Title => System.IO.Path.GetFileNameWithoutExtension(PathName);
-
         public bool IsModifiable => ActiveTransaction != null;
 
         public bool IsClosed { get; private set; }
 
         internal Transaction ActiveTransaction { get; set; }
-
-        internal int SubTransactionDepth { get; set; }
 
         internal IEnumerable<Element> Elements => elements;
 
@@ -355,8 +343,6 @@ namespace Autodesk.Revit.DB
 
         public string Name { get; }
 
-        public TransactionStatus GetStatus() => status;
-
         public TransactionStatus Start()
         {
             if (document.ActiveTransaction != null)
@@ -418,7 +404,6 @@ namespace Autodesk.Revit.DB
         private void End()
         {
             document.ActiveTransaction = null;
-            document.SubTransactionDepth = 0;
             document.EndTransaction();
         }
 
@@ -451,14 +436,12 @@ namespace Autodesk.Revit.DB
             }
 
             mark = document.Mark().undo;
-            document.SubTransactionDepth++;
             return status = TransactionStatus.Started;
         }
 
         public TransactionStatus Commit()
         {
             CheckStarted();
-            document.SubTransactionDepth--;
             return status = TransactionStatus.Committed;
         }
 
@@ -466,7 +449,6 @@ namespace Autodesk.Revit.DB
         {
             CheckStarted();
             document.UndoTo(mark);
-            document.SubTransactionDepth--;
             return status = TransactionStatus.RolledBack;
         }
 

@@ -85,11 +85,7 @@ namespace Autodesk.Revit.DB
 
     public class DuplicateTypeNamesHandlerArgs
     {
-        internal DuplicateTypeNamesHandlerArgs(IList<ElementId> typeIds) { TypeIds = typeIds; }
-
-        internal IList<ElementId> TypeIds { get; }
-
-        public IList<ElementId> GetTypeIds() => TypeIds.ToList();
+        internal DuplicateTypeNamesHandlerArgs() { }
     }
 
     public interface IDuplicateTypeNamesHandler
@@ -142,7 +138,7 @@ namespace Autodesk.Revit.DB
                 : null;
             if (existing != null)
             {
-                var action = options?.Handler?.OnDuplicateTypeNamesFound(new DuplicateTypeNamesHandlerArgs(new[] { element.Id }))
+                var action = options?.Handler?.OnDuplicateTypeNamesFound(new DuplicateTypeNamesHandlerArgs())
                     ?? DuplicateTypeAction.UseDestinationTypes;
                 if (action == DuplicateTypeAction.Abort)
                 {
@@ -171,8 +167,6 @@ namespace Autodesk.Revit.ApplicationServices
         private readonly List<Document> documents = new List<Document>();
 
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
-
-        public string VersionNumber => "2021";
 
         /// <summary>An empty project.</summary>
         public Document NewProjectDocument(UnitSystem unitSystem) => Opened(new Document(this, null));

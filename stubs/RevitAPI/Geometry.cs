@@ -33,8 +33,6 @@ namespace Autodesk.Revit.DB
 
         public double DotProduct(XYZ other) => X * other.X + Y * other.Y + Z * other.Z;
 
-        public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
-
         public double DistanceTo(XYZ other) => (this - other).GetLength();
 
         public bool IsAlmostEqualTo(XYZ other) => DistanceTo(other) <= Tolerance;
@@ -59,13 +57,7 @@ namespace Autodesk.Revit.DB
 
     public class IntersectionResult
     {
-        internal IntersectionResult(XYZ point, double distance)
-        {
-            XYZPoint = point;
-            Distance = distance;
-        }
-
-        public XYZ XYZPoint { get; }
+        internal IntersectionResult(double distance) { Distance = distance; }
 
         public double Distance { get; }
     }
@@ -140,7 +132,7 @@ namespace Autodesk.Revit.DB
             }
 
             var nearest = origin + Direction * t;
-            return new IntersectionResult(nearest, nearest.DistanceTo(point));
+            return new IntersectionResult(nearest.DistanceTo(point));
         }
     }
 
@@ -285,8 +277,6 @@ namespace Autodesk.Revit.DB
 
         internal FaceArray(IEnumerable<Face> faces) { this.faces = faces.ToList(); }
 
-        public int Size => faces.Count;
-
         public IEnumerator GetEnumerator() => faces.GetEnumerator();
     }
 
@@ -338,8 +328,6 @@ namespace Autodesk.Revit.DB
         private readonly List<Connector> connectors;
 
         internal ConnectorSet(IEnumerable<Connector> connectors) { this.connectors = connectors.ToList(); }
-
-        public int Size => connectors.Count;
 
         public IEnumerator GetEnumerator() => connectors.GetEnumerator();
     }

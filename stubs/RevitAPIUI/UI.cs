@@ -83,9 +83,7 @@ namespace Autodesk.Revit.UI
     {
         private readonly List<RibbonPanel> panels = new List<RibbonPanel>();
 
-        public UIControlledApplication(ApplicationServices.Application application) { ControlledApplication = application; }
-
-        public ApplicationServices.Application ControlledApplication { get; }
+        public UIControlledApplication(ApplicationServices.Application application) { }
 
         /// <summary>Throws for a name already used, as Revit does.</summary>
         public RibbonPanel CreateRibbonPanel(string panelName)
