@@ -213,18 +213,15 @@ namespace Autodesk.Revit.DB
         private int nextId = 1;
         private bool loading;
 
-        internal Document(ApplicationServices.Application application, string pathName)
+        internal Document(ApplicationServices.Application application)
         {
             Application = application;
-            PathName = pathName;
             Create = new Creation.Document(this);
         }
 
         public ApplicationServices.Application Application { get; }
 
         public Creation.Document Create { get; }
-
-        public string PathName { get; }
 
         public bool IsModifiable => ActiveTransaction != null;
 
@@ -338,10 +335,7 @@ namespace Autodesk.Revit.DB
         public Transaction(Document document, string name = null)
         {
             this.document = document ?? throw new ArgumentNullException(nameof(document));
-            Name = name;
         }
-
-        public string Name { get; }
 
         public TransactionStatus Start()
         {

@@ -169,7 +169,7 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
 
         /// <summary>An empty project.</summary>
-        public Document NewProjectDocument(UnitSystem unitSystem) => Opened(new Document(this, null));
+        public Document NewProjectDocument(UnitSystem unitSystem) => Opened(new Document(this));
 
         /// <summary>The documents open now.</summary>
         public IList<Document> Documents => documents.Where(it => !it.IsClosed).ToList();
@@ -192,7 +192,7 @@ namespace Autodesk.Revit.ApplicationServices
                 throw new InvalidDataException($"{filePath} is not a project file");
             }
 
-            var document = new Document(this, Path.GetFullPath(filePath));
+            var document = new Document(this);
             document.Load(() =>
             {
                 foreach (var it in root.Elements("PipeSegment"))
