@@ -51,6 +51,8 @@ namespace TaldaTor.Toolbox
             // Holds the best length found so far per node; a node reached by several routes keeps
             // the smallest.
             IDictionary<Node, double> distances = new Dictionary<Node, double>(nodeComparer) { [startNode] = 0 };
+            // The node through which each distance was last lowered; the way back follows it.
+            IDictionary<Node, Node> previous = new Dictionary<Node, Node>(nodeComparer);
             Queue<Node> queue = new Queue<Node>();
             queue.Enqueue(startNode);
             while (queue.Count > 0)
@@ -68,6 +70,7 @@ namespace TaldaTor.Toolbox
                         continue;
                     }
                     distances[node] = currentLength + connection;
+                    previous[node] = current;
                     // A node is enqueued each time its distance drops, so it may be dequeued and
                     // expanded several times.
                     queue.Enqueue(node);
@@ -89,10 +92,9 @@ namespace TaldaTor.Toolbox
                 {
                     break;
                 }
-                var currentLength = distances[target];
-                // Steps back to a neighbour whose distance plus edge weight matches the current
-                // distance within Epsilon; at 5, a neighbour at 3 over an edge of 2 qualifies.
-                target = target.Connections.First(it => distances[it.Key].IsAlmostEqualTo(currentLength - it.Value)).Key;
+                // Steps back to the neighbour that gave the node its final distance, so zero-weight
+                // edges and large weights need no matching of lengths.
+                target = previous[target];
             }
             return true;
         }

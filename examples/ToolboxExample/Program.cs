@@ -18,7 +18,7 @@ internal static class Program
         var legs = stops.Pairs(PairingStrategy.Polyline).Select(it => $"{it.First}->{it.Second}");
         log.Info($"Legs: {string.Join(", ", legs)}");
 
-        // Stops closer than 5 m are joined; the way from 0 to 10 goes through the others.
+        // Stops up to 6 m apart are joined; the way from 0 to 10 goes through 4.
         var graph = new Graph<double>((a, b) => Math.Abs(a - b) <= 6 ? Math.Abs(a - b) : -1, stops);
         graph.FindShortestWay(0.0, 10.0, out var way, out var length);
         log.Info($"Shortest way {string.Join(" -> ", way)}, {length} m = {DoubleUtils.ConvertMToFt(length):0.##} ft");

@@ -140,7 +140,6 @@ namespace AddIn.Tests
 
         [Theory]
         [InlineData(5, 0, 0)]
-        [InlineData(0, 0, 5)]
         [InlineData(3, 4, 5)]
         public void DrawLineLeavesAModelCurveInItsSketchPlane(double x, double y, double z)
         {

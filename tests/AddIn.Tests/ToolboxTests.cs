@@ -81,22 +81,32 @@ namespace AddIn.Tests
             Assert.True(new int[0].None());
             Assert.False(new[] { 1 }.None(it => it == 1));
             var target = new List<int> { 1 };
-            target.AddRange(new[] { 2, 3 });
+            EnumerableUtils.AddRange(target, new[] { 2, 3 });
             int sum = 0;
-            target.ForEach(it => sum += it);
+            EnumerableUtils.ForEach(target, it => sum += it);
             Assert.Equal(6, sum);
         }
 
         [Fact]
         public void GraphFindsTheShortestWayNotTheFirstOne()
         {
-            var weights = new Dictionary<string, double> { ["AB"] = 10, ["AC"] = 1, ["BC"] = 1 };
-            var graph = new Graph<string>((a, b) => weights.TryGetValue(string.Concat(new[] { a, b }.OrderBy(it => it)), out var w) ? w : -1,
-                new[] { "A", "B", "C", "D" });
+            Graph<string> Build(Dictionary<string, double> weights, params string[] nodes) =>
+                new Graph<string>((a, b) => weights.TryGetValue(string.Concat(new[] { a, b }.OrderBy(it => it)), out var w) ? w : -1, nodes);
+            var graph = Build(new Dictionary<string, double> { ["AB"] = 10, ["AC"] = 1, ["BC"] = 1 }, "A", "B", "C", "D");
 
             Assert.True(graph.FindShortestWay("A", "B", out var way, out var length));
             Assert.Equal(new[] { "A", "C", "B" }, way);
             Assert.Equal(2, length);
+
+            // Zero-weight edges between nodes at the same distance, and a weight far above the
+            // others, still lead the way back to the start.
+            Assert.True(Build(new Dictionary<string, double> { ["PQ"] = 1, ["QR"] = 0, ["RS"] = 0 }, "P", "R", "S", "Q")
+                .FindShortestWay("P", "S", out way, out length));
+            Assert.Equal(new[] { "P", "Q", "R", "S" }, way);
+            Assert.Equal(1, length);
+            Assert.True(Build(new Dictionary<string, double> { ["AB"] = 0.1, ["BC"] = 1e8 }, "A", "B", "C")
+                .FindShortestWay("A", "C", out way, out _));
+            Assert.Equal(new[] { "A", "B", "C" }, way);
 
             Assert.False(graph.FindShortestWay("A", "D", out way, out _));
             Assert.Empty(way);
@@ -178,22 +188,25 @@ namespace AddIn.Tests
             var prefix = Path.Combine(Path.GetTempPath(), "log-" + Guid.NewGuid() + "-");
             try
             {
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < 5; i++)
                 {
-                    using (var writer = new StreamWriter(FileStreamHelper.Incrementing(prefix, 2, ".log")))
+                    using (var writer = new StreamWriter(FileStreamHelper.Incrementing(prefix, 3, ".log")))
                     {
                         writer.Write(i);
                     }
                 }
 
-                Assert.Equal("1", File.ReadAllText(prefix + "0.log"));
-                Assert.Equal("2", File.ReadAllText(prefix + "1.log"));
+                Assert.Equal("2", File.ReadAllText(prefix + "0.log"));
+                Assert.Equal("3", File.ReadAllText(prefix + "1.log"));
+                Assert.Equal("4", File.ReadAllText(prefix + "2.log"));
                 Assert.Throws<ArgumentException>(() => FileStreamHelper.Incrementing(prefix, 0));
             }
             finally
             {
-                File.Delete(prefix + "0.log");
-                File.Delete(prefix + "1.log");
+                for (int i = 0; i < 3; i++)
+                {
+                    File.Delete(prefix + i + ".log");
+                }
             }
         }
 

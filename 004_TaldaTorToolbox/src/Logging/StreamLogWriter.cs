@@ -213,10 +213,12 @@ namespace TaldaTor.Toolbox.Logging
 			// Rotate if needed
 			if (target == files.Count) {
 				for (var i = 1; i < files.Count; i++) {
-					// Moves files[i] onto files[i - 1] and removes files[i]. With app0..app2 all
-					// present: app1 goes to app0, app2 goes to app1, and app2 is then free. With a
-					// single path no move happens and that file is overwritten.
-					File.Replace(files[i], files[i - 1], null);
+					// Moves files[i] onto files[i - 1] and removes files[i]; files[i - 1] is deleted
+					// first, as a move needs a free destination. With app0..app2 all present: app1
+					// goes to app0, app2 goes to app1, and app2 is then free. With a single path no move happens and that file is
+					// overwritten.
+					File.Delete(files[i - 1]);
+					File.Move(files[i], files[i - 1]);
 				}
 				target = files.Count - 1;
 			}
