@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using JalvoTix.Models;
 using Xunit;
 
@@ -85,6 +87,11 @@ namespace AddIn.Tests
                 catalogue.Symbol(item, "Valve", "a", label: "1\"");
                 catalogue.Symbol(item, "Valve", "b", label: "1/2\"");
                 catalogue.Symbol(item, "Valve", "c", label: "3/4\"");
+                var bends = catalogue.Item("Отводы", "Отвод");
+                catalogue.Symbol(bends, "Bend", "a", label: "1\"");
+                catalogue.Symbol(bends, "Bend", "b", label: "1/2\"");
+                catalogue.Symbol(bends, "Bend", "c", label: "DN15");
+                catalogue.Symbol(bends, "Bend", "d", label: "3/4\"");
                 var other = catalogue.Item("Краны", "Кран");
                 catalogue.Parameter(catalogue.Symbol(other, "Кран {DN}", "Tap"), "DN", Text, "15;Двадцать#20", initialValue: "15");
                 catalogue.Symbol(other, "Tap", "Empty", label: "");
@@ -95,6 +102,9 @@ namespace AddIn.Tests
             var valve = viewModel.Items.Single(it => it.Description == "Клапан");
             Assert.Equal(new[] { "1/2\"", "3/4\"", "1\"" }, valve.Symbols.Select(it => it.Label));
             Assert.Same(valve.Symbols[0], valve.SelectedSymbol);
+            // Ranked labels come before unranked ones, whatever the order of their ids.
+            var bend = viewModel.Items.Single(it => it.Description == "Отвод");
+            Assert.Equal(new[] { "1/2\"", "3/4\"", "1\"", "DN15" }, bend.Symbols.Select(it => it.Label));
             var tap = viewModel.Items.Single(it => it.Description == "Кран").Symbols;
             Assert.Equal("Tap", tap[0].Label);
             Assert.Equal("", tap[1].Label);
@@ -126,6 +136,8 @@ namespace AddIn.Tests
             Assert.False(size.IsValid);
 
             Parameter(size, "Count").Value = "3";
+            Parameter(size, "Angle").Value = "x";
+            Assert.False(Parameter(size, "Angle").IsValid);
             Parameter(size, "Angle").Value = "50";
             Parameter(size, "Mark").Value = "M";
             Parameter(size, "Length").Value = "x";
@@ -185,6 +197,9 @@ namespace AddIn.Tests
             Assert.Equal("30", length.Value);
             Parameter(size, "DN").Value = "20";
             Assert.Equal("40", length.Value);
+            length.Value = "x";
+            Parameter(size, "DN").Value = "15";
+            Assert.Equal("10", length.Value);
             Parameter(size, "DN").Value = null;
             Assert.Equal("Length", length.ActualLabel);
         }
@@ -217,6 +232,8 @@ namespace AddIn.Tests
             Parameter(size, "DN").Value = "20";
             Assert.Equal("16", Parameter(size, "PN").Value);
             Assert.Equal("PTFE", seal.Value);
+            Parameter(size, "PN").Value = "10";
+            Assert.Empty(seal.LookupValues);
         }
 
         [SQLiteFact]
@@ -230,6 +247,7 @@ namespace AddIn.Tests
                 catalogue.Parameter(symbol, "Length", Double, initialValue: "45");
                 catalogue.Constraint(symbol, ("DN", "15"), ("PN", null, "10"), ("Length", null, "10-50"));
                 catalogue.Constraint(symbol, ("DN", "15"), ("PN", null, "16"), ("Length", null, "20-40"));
+                catalogue.Constraint(symbol, ("DN", "20"), ("PN", null, "10"), ("Length", null, "30-60"));
             }
 
             var size = Catalogue.Load().SelectedItem.SelectedSymbol;
@@ -242,6 +260,19 @@ namespace AddIn.Tests
             Parameter(size, "PN").Value = "16";
             Assert.Equal("Length (20-40)", length.ActualLabel);
             Assert.Equal("20", length.Value);
+            // No record for DN 20 with PN 16: the range is cleared.
+            Parameter(size, "DN").Value = "20";
+            Assert.Equal("Length", length.ActualLabel);
+        }
+
+        [Fact]
+        public void TheResourcesResolverSkipsFilesThatAreNotAssemblies()
+        {
+            // The resolver that MaterialDesignLoader hooks on AssemblyResolve; SQLite.Interop.dll beside
+            // JalvoTix.dll is a native library.
+            var resolve = typeof(TaldaTor.Utils.MaterialDesignLoader).GetMethod("LoadMaterialDesign", BindingFlags.NonPublic | BindingFlags.Static);
+
+            Assert.Null(resolve.Invoke(null, new object[] { null, new ResolveEventArgs("Absent, Version=1.0.0.0") }));
         }
     }
 }

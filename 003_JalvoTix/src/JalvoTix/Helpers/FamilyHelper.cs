@@ -74,6 +74,9 @@ namespace JalvoTix.Helpers {
         /// symbolName, any type of the family may be returned.
         /// </summary>
         public static FamilySymbol GetSymbol(Document doc, string familyName, string symbolName = null, string familiesPath = null) {
+            // The document knows a family by its name without the ".rfa" that GetFileName accepts.
+            if(familyName.ToLower().EndsWith(".rfa"))
+                familyName = familyName.Substring(0, familyName.Length - ".rfa".Length);
             //поиск созданных в проекте элементов
             FamilySymbol result = FindFamilySymbolInDocument(doc, familyName, symbolName);
             if(result != null) {
@@ -127,7 +130,9 @@ namespace JalvoTix.Helpers {
                 throw new FileNotFoundException("Не удалось найти файл семейства", fileName);
             }
             //загружаем семейство
-            SubTransaction transaction = new SubTransaction(doc);
+            // Disposing a subtransaction that is still started, as when LoadFamily throws, rolls it
+            // back.
+            using SubTransaction transaction = new SubTransaction(doc);
             transaction.Start();
             Family family = null;
             // On false, the subtransaction is rolled back so nothing from the attempt is kept.

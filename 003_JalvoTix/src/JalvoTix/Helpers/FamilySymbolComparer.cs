@@ -43,9 +43,13 @@ namespace JalvoTix.Helpers {
 
         public int Compare(NORRIRAFamilySymbol x, NORRIRAFamilySymbol y) {
             int xOrder, yOrder;
-            // Ranks are used only when both labels have one. Otherwise the pair is compared by Id.
-            if(orders.TryGetValue(x.Label, out xOrder) && orders.TryGetValue(y.Label, out yOrder))
+            bool xRanked = orders.TryGetValue(x.Label, out xOrder), yRanked = orders.TryGetValue(y.Label, out yOrder);
+            // Ranks are used only when both labels have one. A ranked label goes before an unranked
+            // one, and two unranked labels are compared by Id.
+            if(xRanked && yRanked)
                 return xOrder.CompareTo(yOrder);
+            if(xRanked != yRanked)
+                return xRanked ? -1 : 1;
             return x.Id.CompareTo(y.Id);
         }
     }

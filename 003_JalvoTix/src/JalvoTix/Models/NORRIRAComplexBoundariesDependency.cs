@@ -38,8 +38,8 @@ namespace JalvoTix.Models {
             if(sourceParameter1.Value == null || sourceParameter2.Value == null)
                 return;
             var actualKey = GetKey(sourceParameter1.Value, sourceParameter2.Value);
-            // Throws KeyNotFoundException when no record matches the pair.
-            dependentParameter.Boundaries = values[actualKey];
+            // A pair that no record matches clears the range.
+            dependentParameter.Boundaries = values.TryGetValue(actualKey, out var boundaries) ? boundaries : null;
         }
 
         private void FillValues(List<(string sourceValue1, string sourceValue2, string dependentValue)> allRecords) {

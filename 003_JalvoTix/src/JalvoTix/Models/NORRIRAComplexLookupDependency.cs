@@ -46,8 +46,8 @@ namespace JalvoTix.Models {
             // Cleared so a choice missing from the new list does not linger. Setting Value raises
             // change events, so anything depending on this parameter updates too.
             dependentParameter.Value = null;
-            // Throws KeyNotFoundException when no record matches the pair.
-            foreach(var lookup in values[actualKey]) {
+            // A pair that no record matches leaves the list empty.
+            foreach(var lookup in values.TryGetValue(actualKey, out var lookups) ? lookups : new List<NORRIRALookupValue>()) {
                 dependentParameter.LookupValues.Add(lookup);
                 if(current != null && current == lookup.Value)
                     dependentParameter.Value = lookup.Value;

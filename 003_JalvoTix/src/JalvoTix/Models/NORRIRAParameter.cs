@@ -48,8 +48,8 @@ namespace JalvoTix.Models {
         }
 
         /// <summary>
-        /// An empty value is invalid. When a range is set, only the range is checked, not the
-        /// number type.
+        /// An empty value is invalid. When a range is set, only the range is checked: an Integer or
+        /// Double value must parse and lie within it.
         /// </summary>
         public bool IsValid { get {
                 if(string.IsNullOrEmpty(Value))
@@ -145,7 +145,8 @@ namespace JalvoTix.Models {
                         return true;
                 }
             } catch {
-                return true;
+                // A value that is not a number is out of any range.
+                return false;
             }
         }
     }

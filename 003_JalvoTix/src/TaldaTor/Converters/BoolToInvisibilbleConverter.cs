@@ -12,7 +12,7 @@ namespace TaldaTor.Converters
 	{
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-            if ((bool?)value == true)
+            if (value as bool? == true)
 			{
 				return Visibility.Hidden;
 			}

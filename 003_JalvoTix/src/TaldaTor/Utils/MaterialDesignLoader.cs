@@ -14,6 +14,8 @@ namespace TaldaTor.Utils
 	{
 		private static string ExecutingPath { get => Assembly.GetExecutingAssembly().Location; }
 
+		private static bool resourcesMerged;
+
 		public
 		MaterialDesignLoader(string resourcesURI = "JalvoTix;component/Resources/MDResources.xaml")
 		{
@@ -24,13 +26,16 @@ namespace TaldaTor.Utils
 		private void EnsureResourcesLoaded(string resourcesURI)
 		{
 			// Revit has no WPF Application, so one is created to host merged resources. Explicit
-			// shutdown stops it from closing when a window closes.
-			if (Application.Current == null)
+			// shutdown stops it from closing when a window closes. An Application that already
+			// exists gets the resources too; either way they are merged once.
+			if (!resourcesMerged)
 			try
 				{
-					var app = new Application() { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+					if (Application.Current == null)
+						new Application() { ShutdownMode = ShutdownMode.OnExplicitShutdown };
 					var res = Application.LoadComponent(new Uri(resourcesURI, UriKind.Relative)) as ResourceDictionary;
 					Application.Current.Resources.MergedDictionaries.Add(res);	
+					resourcesMerged = true;
 				}
 				catch { }
 		}
@@ -39,7 +44,8 @@ namespace TaldaTor.Utils
 		{
 			string GetAssemblyName(string fullName)
 			{
-				var name = fullName.Substring(0, fullName.IndexOf(','));
+				var index = fullName.IndexOf(',');
+				var name = index < 0 ? fullName : fullName.Substring(0, index);
 				// Satellite ".resources" requests are left to the default loader, and null means
 				// "not found".
 				return name.EndsWith(".resources") ? null : name;
@@ -57,14 +63,15 @@ namespace TaldaTor.Utils
 			if (name == null) return null;
 
 
-			// Iterate over all the assemblies in the folder, tyring to find a match
-			foreach (var assembly in new FileInfo(ExecutingPath).Directory.EnumerateFiles()
-				.Where(file => file.Name.EndsWith(".dll") || file.Name.EndsWith(".exe"))
-				.Select(file => Assembly.LoadFrom(file.FullName)))
+			// Iterate over all the assemblies in the folder, tyring to find a match; a file that is
+			// not an assembly, such as a native library, is skipped
+			foreach (var file in new FileInfo(ExecutingPath).Directory.EnumerateFiles()
+				.Where(file => file.Name.EndsWith(".dll") || file.Name.EndsWith(".exe")))
 			{
-				var assemblyName = GetAssemblyName(assembly.FullName);
 				try
 				{
+					var assembly = Assembly.LoadFrom(file.FullName);
+					var assemblyName = GetAssemblyName(assembly.FullName);
 					if (assemblyName == name) return assembly;
 				}
 				catch (Exception) { }
