@@ -1,3 +1,5 @@
+using System;
+
 namespace TaldaTor.Toolbox
 {
     public static class StringUtils
@@ -8,14 +10,14 @@ namespace TaldaTor.Toolbox
             Check.NotNull(prefix, nameof(prefix));
             // Removes at most one occurrence: "aab".RemovePrefix("a") gives "ab"; a non-matching
             // prefix returns str unchanged.
-            return str.StartsWith(prefix) ? str.Substring(prefix.Length, str.Length - prefix.Length) : str;
+            return str.StartsWith(prefix, StringComparison.Ordinal) ? str.Substring(prefix.Length, str.Length - prefix.Length) : str;
         }
 
         public static string RemoveSuffix(this string str, string suffix)
         {
             Check.NotNull(str, nameof(str));
             Check.NotNull(suffix, nameof(suffix));
-            return str.EndsWith(suffix) ? str.Substring(0, str.Length - suffix.Length) : str;
+            return str.EndsWith(suffix, StringComparison.Ordinal) ? str.Substring(0, str.Length - suffix.Length) : str;
         }
     }
 }
