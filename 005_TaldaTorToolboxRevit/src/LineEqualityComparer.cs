@@ -84,10 +84,9 @@ namespace TaldaTor.Toolbox.Revit
             }
             else
             {
-                XYZ dir = obj.Direction;
-                // Absolute components make opposite directions hash alike, which non-directional
-                // equality needs.
-                hash = 43 * Math.Abs(dir.X) + 47 * Math.Abs(dir.Y) + 53 * Math.Abs(dir.Z);
+                // Directions within tolerance, or opposite ones, can lie on both sides of any step of
+                // a finer hash, so all unbound lines share one hash, like points.
+                hash = 0;
             }
 
             return (int) hash;

@@ -32,11 +32,9 @@ namespace TaldaTor.Toolbox.Revit
 
         public int GetHashCode(XYZ obj)
         {
-            // Truncation to int lets points within tolerance share a hash, e.g. (0.1, 0, 0) gives
-            // 2.9, hashing to 2.
-            double x = 29 * obj.X + 31 * obj.Y + 37 * obj.Z;
-            // Points straddling an integer boundary can still hash apart while comparing equal.
-            return (int) x;
+            // Points within tolerance of each other can lie on both sides of any step of a finer
+            // hash, so all points share one hash and Equals decides.
+            return 0;
         }
     }
 }

@@ -136,6 +136,11 @@ namespace AddIn.Tests
 
             Assert.True(XYZEqualityComparer.Instance.Equals(a, new XYZ(1e-10, 0, 0)));
             Assert.False(XYZEqualityComparer.Instance.Equals(a, b));
+            // Equal points whose coordinates lie on either side of a hash step still hash alike.
+            var below = new XYZ(1.0 / 29 - 1e-11, 0, 0);
+            var above = new XYZ(1.0 / 29 + 1e-11, 0, 0);
+            Assert.True(XYZEqualityComparer.Instance.Equals(below, above));
+            Assert.Equal(XYZEqualityComparer.Instance.GetHashCode(below), XYZEqualityComparer.Instance.GetHashCode(above));
         }
 
         [Theory]

@@ -36,8 +36,8 @@ namespace TaldaTor.Toolbox.Revit.Managed {
         }
 
         /// <summary>
-        /// The first caller fixes the instance; later calls only overwrite its size, so the last
-        /// caller's size wins, including the zero passed by ManagedUtils.
+        /// The first caller fixes the instance; later calls pass their size on, and the manager
+        /// keeps the largest, so the zero passed by ManagedUtils changes nothing.
         /// </summary>
         public AssemblyRuntimeManager GetRuntimeManager(long maxRuntimeSize) {
             if (runtimeManager == null) {

@@ -68,8 +68,8 @@ namespace TaldaTor.Toolbox.Revit.Managed {
                 name = Path.Combine(location, name);
             }
 
-            // The suffix check is case-sensitive, so "Foo.DLL" becomes "Foo.DLL.dll".
-            if (!name.EndsWith(".dll")) {
+            // The suffix check ignores case, so "Foo.DLL" is kept as given.
+            if (!name.EndsWith(".dll", StringComparison.OrdinalIgnoreCase)) {
                 return $"{name}.dll";
             }
 
