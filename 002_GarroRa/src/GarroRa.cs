@@ -70,14 +70,25 @@ namespace GarroRa
 
         private BitmapSource LoadBitmap(System.Drawing.Bitmap source)
         {
-            // GetHbitmap creates a new GDI handle on every call and nothing here releases it; each
-            // call keeps one handle alive for the session.
-            return Imaging.CreateBitmapSourceFromHBitmap(
-               source.GetHbitmap(),
-               IntPtr.Zero,
-               System.Windows.Int32Rect.Empty,
-               BitmapSizeOptions.FromEmptyOptions());
+            // GetHbitmap creates a new GDI handle on every call; the bitmap source copies its
+            // pixels, so the handle is released right after.
+            var hBitmap = source.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(
+                   hBitmap,
+                   IntPtr.Zero,
+                   System.Windows.Int32Rect.Empty,
+                   BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
     }
 
