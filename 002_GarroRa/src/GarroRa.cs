@@ -16,7 +16,7 @@ namespace GarroRa
     // Класс-обработчик событий приложения, который запускается при загрузке и выгрузке приложения Revit.
     public class Application : ManagedApplication
     {
-        private const string RibonName = "NORRIRA";
+        private const string RibbonName = "NORRIRA";
 
         private static String ExecutingAssemblyPath
         {
@@ -49,7 +49,7 @@ namespace GarroRa
         {
             // Panel creation uses the same name as the panel text; calling this twice with the
             // same name in one session makes Revit throw.
-            var panel = application.CreateRibbonPanel(RibonName);
+            var panel = application.CreateRibbonPanel(RibbonName);
 
 
             // The button points at this assembly and at the proxy type's full name, so Revit loads

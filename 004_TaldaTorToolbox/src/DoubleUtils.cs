@@ -18,16 +18,16 @@ namespace TaldaTor.Toolbox
         /// <summary>
         /// Feet times 0.3048 gives metres, e.g. 10 ft becomes 3.048 m; division goes back.
         /// </summary>
-        private const double M_TO_FT_RATIO = 0.3048;
+        private const double FT_TO_M_RATIO = 0.3048;
 
         public static double ConvertFtToM(double ft)
         {
-            return ft * M_TO_FT_RATIO;
+            return ft * FT_TO_M_RATIO;
         }
 
         public static double ConvertMToFt(double m)
         {
-            return m / M_TO_FT_RATIO;
+            return m / FT_TO_M_RATIO;
         }
 
         public static double ConvertFtToMm(double ft)

@@ -62,21 +62,21 @@ namespace TaldaTor.Toolbox.Revit
                 throw new ArgumentException("Line must be bound to be drawn");
             }
 
-            XYZ tempDirection = line.Direction;
+            XYZ direction = line.Direction;
             XYZ normal;
 
             // A horizontal line gets a vertical plane, using a normal perpendicular to the
             // direction in XY.
-            if (DoubleUtils.IsAlmostEqualTo(tempDirection.Z, 0))
+            if (DoubleUtils.IsAlmostEqualTo(direction.Z, 0))
             {
                 // For direction (1, 0, 0) the normal is (0, -1, 0), which contains the line.
-                normal = new XYZ(tempDirection.Y, -tempDirection.X, 0);
+                normal = new XYZ(direction.Y, -direction.X, 0);
             }
             else
             {
                 // For a non-horizontal line, (Z, 0, -X) is perpendicular to the direction, so the
                 // plane still contains the line.
-                normal = new XYZ(tempDirection.Z, 0, -tempDirection.X);
+                normal = new XYZ(direction.Z, 0, -direction.X);
             }
 
             Plane plane = Plane.CreateByNormalAndOrigin(normal, line.GetStart());

@@ -57,9 +57,9 @@ namespace TaldaTor.Toolbox.Logging
 				return;
 			}
 
-			foreach (var v in processors) {
+			foreach (var processor in processors) {
 				try {
-					v.Process(e);
+					processor.Process(e);
 				}
 				catch (Exception ex) {
 					// With no handler set, a failure is wrapped in LogException unless it already

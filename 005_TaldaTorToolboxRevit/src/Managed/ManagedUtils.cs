@@ -23,8 +23,8 @@ namespace TaldaTor.Toolbox.Revit.Managed {
                 throw new ArgumentNullException(nameof(assembly));
             }
 
-            // The zero size only fetches the shared manager, but it also overwrites any size set
-            // earlier for reloading.
+            // The zero size only fetches the shared manager; the size set earlier for reloading
+            // stays, as the manager keeps the largest.
             return ContainerOrchestrator.GetInstance()
                 .GetRuntimeManager(0)
                 .GetOriginalPath(assembly.Location);

@@ -61,21 +61,21 @@ namespace JalvoTix.Helpers
 
 			var filterText = filter.ToLower();
 
-			foreach (var partNumer in symbol.PartNumbers)
+			foreach (var partNumber in symbol.PartNumbers)
 			{
-				if (string.IsNullOrEmpty(partNumer))
+				if (string.IsNullOrEmpty(partNumber))
 				{
 					continue;
 				}			
 
 				// Article numbers of one character are skipped, so they never match short search
 				// text.
-				if (partNumer.Length <= 1)
+				if (partNumber.Length <= 1)
 				{
 					continue;
 				}
 
-				if (partNumer.ToLower().Contains(filterText))
+				if (partNumber.ToLower().Contains(filterText))
 				{
 					return true;
 				}

@@ -68,10 +68,10 @@ namespace JalvoTix.Models {
         }
 
         private string ApplyParameterWildcardToFamilyName(NORRIRAParameter parameter, string familyName) {
-            string replacableString = "{" + parameter.ParameterName + "}";
+            string placeholder = "{" + parameter.ParameterName + "}";
             // E.g. family "Valve {DN}" with DN = "20" gives "Valve 20". A null Value removes the
             // placeholder.
-            return familyName.Replace(replacableString, parameter.Value);
+            return familyName.Replace(placeholder, parameter.Value);
         }
     }
 }

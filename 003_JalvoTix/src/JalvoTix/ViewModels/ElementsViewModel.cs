@@ -222,12 +222,12 @@ namespace JalvoTix.ViewModels
                             // Simple lookup
                             var allCombinations = currentParameterConstraints
                                 .Select(i =>
-                                    (Parameter1Name: i.Parameter1Value, Parameter2Name: i.Parameter2Value)).ToList();
+                                    (i.Parameter1Value, i.Parameter2Value)).ToList();
                             // The lookup collection is reset before it is filled with the distinct
                             // dependent values, in row order, so a duplicate row adds only one
                             // choice.
                             parameter.InitLookupCollection();
-                            allCombinations.Select(i => i.Parameter1Name).Distinct().Select(i => new NORRIRALookupValue(i))
+                            allCombinations.Select(i => i.Parameter1Value).Distinct().Select(i => new NORRIRALookupValue(i))
                                 .ToList().ForEach(i => parameter.LookupValues.Add(i));
                             this.dependencies.Add(new NORRIRASimpleLookupDependency(
                                 parameter,
@@ -239,9 +239,9 @@ namespace JalvoTix.ViewModels
                             // Simple boundaries
                             var allCombinations = currentParameterConstraints
                                 .Select(i =>
-                                    (Parameter1Name: i.Parameter1Value, Parameter2Name: i.Parameter2Boundaries)).ToList();
+                                    (i.Parameter1Value, i.Parameter2Boundaries)).ToList();
                             parameter.InitLookupCollection();
-                            allCombinations.Select(i => i.Parameter1Name).Distinct().Select(i => new NORRIRALookupValue(i))
+                            allCombinations.Select(i => i.Parameter1Value).Distinct().Select(i => new NORRIRALookupValue(i))
                                 .ToList().ForEach(i => parameter.LookupValues.Add(i));
                             this.dependencies.Add(new NORRIRASimpleBoundariesDependency(
                                 parameter,
@@ -259,13 +259,13 @@ namespace JalvoTix.ViewModels
                         {
                             // Complex lookup
                             var allLookupsCombinations = currentParameterConstraints.Select(i =>
-                                (Parameter1Name: i.Parameter1Value, Parameter2Name: i.Parameter2Value)).Distinct(
-                                new StringCortegeEqualityComparer()).ToList();
+                                (i.Parameter1Value, i.Parameter2Value)).Distinct(
+                                new StringPairEqualityComparer()).ToList();
                             var allLookupWithBoundariesCombinations = currentParameterConstraints.Select(i =>
-                                (Parameter1Name: i.Parameter1Value, Boundaries1Name: i.Parameter2Value,
-                                    Boundaries2Name: i.Parameter3Value)).ToList();
+                                (i.Parameter1Value, i.Parameter2Value,
+                                    i.Parameter3Value)).ToList();
                             parameter.InitLookupCollection();
-                            allLookupWithBoundariesCombinations.Select(i => i.Parameter1Name).Distinct().Select(i => new NORRIRALookupValue(i))
+                            allLookupWithBoundariesCombinations.Select(i => i.Parameter1Value).Distinct().Select(i => new NORRIRALookupValue(i))
                                 .ToList().ForEach(i => parameter.LookupValues.Add(i));
                             // In the complex lookup case two dependencies are registered on the
                             // same parameter: one filtered by the first driver alone, and one by
@@ -285,11 +285,11 @@ namespace JalvoTix.ViewModels
                             // Complex boundaries
                             var allCombinations = currentParameterConstraints
                                 .Select(i =>
-                                    (Parameter1Name: i.Parameter1Value,
-                                        Boundaries1Name: i.Parameter2Boundaries,
-                                        Boundaries2Name: i.Parameter3Boundaries)).ToList();
+                                    (i.Parameter1Value,
+                                        i.Parameter2Boundaries,
+                                        i.Parameter3Boundaries)).ToList();
                             parameter.InitLookupCollection();
-                            allCombinations.Select(i => i.Parameter1Name).Distinct().Select(i => new NORRIRALookupValue(i))
+                            allCombinations.Select(i => i.Parameter1Value).Distinct().Select(i => new NORRIRALookupValue(i))
                                 .ToList().ForEach(i => parameter.LookupValues.Add(i));
                             this.dependencies.Add(new NORRIRAComplexBoundariesDependency(
                                 parameter,
@@ -305,7 +305,7 @@ namespace JalvoTix.ViewModels
         /// <summary>
         /// Compares string pairs by ordinal value, so null equals null.
         /// </summary>
-        private class StringCortegeEqualityComparer : IEqualityComparer<(string, string)>
+        private class StringPairEqualityComparer : IEqualityComparer<(string, string)>
         {
             public bool Equals((string, string) x, (string, string) y)
             {

@@ -8,7 +8,7 @@ namespace TaldaTor.Converters
 	/// Maps true to Hidden, so the element still takes up layout space. False, null or a non-bool
 	/// maps to Visible.
 	/// </summary>
-	class BoolToInvisibilbleConverter : OneWayConverter<BoolToInvisibilbleConverter>
+	class BoolToInvisibleConverter : OneWayConverter<BoolToInvisibleConverter>
 	{
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
