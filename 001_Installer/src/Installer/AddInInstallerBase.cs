@@ -157,12 +157,11 @@ namespace Installer
 		private RevitAddInApplication GetApplication(ApplicationInfo info)
 		{
 			// Guid.Parse throws on a malformed GUID string, which aborts the install step.
-			RevitAddInApplication revitAddInApplication = new RevitAddInApplication(info.Name, DllFullName, System.Guid.Parse(info.Guid), info.ClassName, info.VendorId)
+			return new RevitAddInApplication(info.Name, DllFullName, System.Guid.Parse(info.Guid), info.ClassName, info.VendorId)
 			{
 				VendorDescription = info.VendorDescription,
 				ProductVersion = Version.AssemblyVersion
 			};
-			return revitAddInApplication;
 		}
 
 		private RevitAddInCommand GetCommand(CommandInfo info)

@@ -81,7 +81,7 @@ namespace TaldaTor.Toolbox.Revit.Managed
             // A millisecond tick and a counter make each copy's name unique, e.g. Foo.dll becomes
             // Foo-<ms>-0.dll.
             string basePath = Path.Combine(runtimeDirectory.FullName,
-                $"{StringUtils.RemoveSuffix(Path.GetFileName(path), ".dll")}-{DateTime.Now.Ticks / 10000}");
+                $"{StringUtils.RemoveSuffix(Path.GetFileName(path), ".dll")}-{DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond}");
 
             int suffix = 0;
             string targetPath;

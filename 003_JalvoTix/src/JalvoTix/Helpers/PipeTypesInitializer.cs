@@ -83,9 +83,6 @@ namespace JalvoTix.Helpers
 		/// </summary>
 		private bool CopyTypes(List<PipeType> missedTypes)
 		{
-			var result =  true;
-
-			
 			using (var transaction = new Transaction(targetDocument, "Copy types"))
 			{
 				transaction.Start();
@@ -113,7 +110,7 @@ namespace JalvoTix.Helpers
 					return false;
 				}
 			} 
-            return result;
+            return true;
 		}
 
 		/// <summary>

@@ -59,11 +59,9 @@ namespace JalvoTix.Models {
                 }
                 switch(TypeId) {
                     case NORRIRAParameterType.Integer:
-                        int intValue;
-                        return int.TryParse(Value, out intValue);
+                        return int.TryParse(Value, out _);
                     case NORRIRAParameterType.Double:
-                        double doubleValue;
-                        return double.TryParse(Value, out doubleValue);
+                        return double.TryParse(Value, out _);
                     default:
                         return true;
                 } 

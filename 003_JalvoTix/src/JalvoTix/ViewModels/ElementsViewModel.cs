@@ -67,7 +67,7 @@ namespace JalvoTix.ViewModels
             FilterItems();
         }
 
-        public string WindowTitle => "Каталог NORRIRA (2.0.1)";
+        public string WindowTitle => "Каталог NORRIRA (" + TaldaTor.Utils.Version.AssemblyVersion + ")";
 
         public NORRIRAItem SelectedItem
         {
