@@ -20,8 +20,7 @@ namespace JalvoTix.Helpers
 		
 		private static readonly char familySeparator = '#';
 
-		public
-		ParameterApplier(IEnumerable<NORRIRAParameter> parameters)
+		public ParameterApplier(IEnumerable<NORRIRAParameter> parameters)
 		{
 			this.parameters = parameters;
 		}

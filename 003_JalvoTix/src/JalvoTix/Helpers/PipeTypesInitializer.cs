@@ -33,8 +33,7 @@ namespace JalvoTix.Helpers
 		private Document targetDocument;
 		private Document sourceDocument;
 
-		public
-		PipeTypesInitializer(Document targetDocument)
+		public PipeTypesInitializer(Document targetDocument)
 		{
 			this.targetDocument = targetDocument;
 		}

@@ -15,8 +15,7 @@ namespace JalvoTix.Helpers
 	/// </summary>
 	internal class SQLiteDBConfiguration : DbConfiguration
 	{
-		public
-		SQLiteDBConfiguration()
+		public SQLiteDBConfiguration()
 		{
 			var assemblyName = typeof(SQLiteProviderFactory).Assembly.GetName().Name;
 

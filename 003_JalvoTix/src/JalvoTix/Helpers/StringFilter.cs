@@ -10,8 +10,7 @@ namespace JalvoTix.Helpers
 	{
 		private string filter;
 
-		public
-		StringFilter(string filter)
+		public StringFilter(string filter)
 		{
 			this.filter = filter;
 

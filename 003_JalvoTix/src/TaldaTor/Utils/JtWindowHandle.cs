@@ -10,10 +10,9 @@ namespace TaldaTor.Utils
     {
         public IntPtr Handle { get; }
 
-        public
-        JtWindowHandle(IntPtr h)
+        public JtWindowHandle(IntPtr handle)
         {
-            Handle = h;
+            Handle = handle;
         }
     }
 }

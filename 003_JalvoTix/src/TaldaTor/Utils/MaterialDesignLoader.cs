@@ -16,8 +16,7 @@ namespace TaldaTor.Utils
 
 		private static bool resourcesMerged;
 
-		public
-		MaterialDesignLoader(string resourcesURI = "JalvoTix;component/Resources/MDResources.xaml")
+		public MaterialDesignLoader(string resourcesURI = "JalvoTix;component/Resources/MDResources.xaml")
 		{
 			AppDomain.CurrentDomain.AssemblyResolve += LoadMaterialDesign;
 			EnsureResourcesLoaded(resourcesURI);
